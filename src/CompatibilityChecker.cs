@@ -57,13 +57,13 @@ public class CompatibilityChecker : MonoBehaviour
 
         int controllerVersion = -1;
 
-        // On a parse failure the version stays -1 and the loop below still runs, so a -1 entry in
-        // the whitelist would make it pass.
+        // A major number that does not parse makes the version malformed.
         if (!Int32.TryParse(SplitControllerVersion[0], out controllerVersion))
         {
             HubVRWarningDisplay.color = DefaultSettings.IndicatorNegativeColor;
             HubVRWarningDisplay.text = ComposeAppIncompatibleMessage(deviceName, deviceIp);
 
+            return VersionCompatability.VersionMalformed;
         }
 
 

@@ -28,7 +28,7 @@ public class OscAutoPing : MonoBehaviour
     protected OscMessage PingMessage = new OscMessage();
     protected string deviceName;
 
-    const string broadCastIP = "255.255.255.255";
+    [SerializeField] string broadCastIP = "255.255.255.255";
     const float pingBackDelayTime = 2.0f;
 
     Dictionary<string, float> PingBackDelayTracker = new Dictionary<string, float>(); 

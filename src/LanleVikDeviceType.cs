@@ -1,0 +1,13 @@
+namespace LanleVik
+{
+public enum LanleVikDeviceType
+{
+    Hub,
+    VRVive,
+    VRRift,
+    VRQuest,
+    MobileIphone,
+    MobileAndroid,
+    UnKnown
+}
+}

@@ -1,0 +1,9 @@
+namespace LanleVik
+{
+public enum VersionCompatability
+{
+    Compatible,
+    Notcompatible,
+    VersionMalformed
+}
+}

@@ -1,0 +1,8 @@
+namespace LanleVik.Utilities
+{
+public enum VirtualInOut
+{
+    VirtualIn,
+    VirtualOut
+}
+}
