@@ -18,8 +18,8 @@ namespace LanleVik.Utilities
 public class MidiVirtualPortCreator : MonoBehaviour
 {
     /// <summary>
-    /// Must equal the total number of in and out ports in DefaultVirtualPorts; both the existence
-    /// check and the completion flag compare against it.
+    /// Must equal the total number of in and out ports in DefaultVirtualPorts; the completion flag
+    /// compares against it.
     /// </summary>
     private int virtualPortNeeded = 6;
     List<Task<(string, int)>> FiredAsyncTaskIn = new List<Task<(string, int)>>();
@@ -187,7 +187,7 @@ public class MidiVirtualPortCreator : MonoBehaviour
             recreatVirtualPortButton.gameObject.SetActive(false);
             yield break;
         }
-        // When a full set already exists, it is torn down and rebuilt rather than reused.
+        // When any of the ports already exist, they are torn down and rebuilt rather than reused.
         if (CheckIfPortAlreadyExist())
         {
             CloseVirtualPorts();
@@ -230,9 +230,9 @@ public class MidiVirtualPortCreator : MonoBehaviour
         }
 
         Debug.Log(numberOfPortDetected + " total virtual ports detected and " + numberOfValidPort + "valid ControlRoom port detected");
-        // Exact match only; a partial set or an extra port counts as "not existing", and new ports
-        // are then created on top of it.
-        if (numberOfValidPort == virtualPortNeeded)
+        // Any ControlRoom port counts, so that a partial set or an extra port is torn down too and
+        // no new port is created beside it.
+        if (numberOfValidPort > 0)
         {
             return true;
         }
@@ -323,8 +323,8 @@ public class MidiVirtualPortCreator : MonoBehaviour
     }
     async Task HandleAsyncResult(Task<(string, int)> task, VirtualInOut inOrOut)
     {
-        // Only a task that has already failed is caught here; a fault after this check is thrown
-        // by the await below.
+        // Waits for the open to end without throwing, so that every failed open is caught here.
+        await Task.WhenAny(task);
         if (task.IsFaulted || task.IsCanceled)
         {
             Debug.LogWarning("asyn failed");

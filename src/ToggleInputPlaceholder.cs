@@ -12,6 +12,9 @@ public class ToggleInputPlaceholder : MonoBehaviour, ISelectHandler
 {
     public GameObject placeholderText;
     public InputField myField;
+    // The frame whose Tab press has moved the focus, so that one press moves it once however many
+    // fields carry this component.
+    private static int tabFrame = -1;
 
     private void Awake()
     {
@@ -55,8 +58,9 @@ public class ToggleInputPlaceholder : MonoBehaviour, ISelectHandler
     }
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Tab))
+        if (Input.GetKeyDown(KeyCode.Tab) && tabFrame != Time.frameCount)
         {
+            tabFrame = Time.frameCount;
             if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
             {
                 if (EventSystem.current.currentSelectedGameObject != null)

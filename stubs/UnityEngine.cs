@@ -118,6 +118,7 @@ namespace UnityEngine
         {
             Time.deltaTime = dt;
             Time.time += dt;
+            Time.frameCount++;
             Input.NextFrame();
             var active = live.Where(b => b.gameObject.activeSelf).ToArray();
             foreach (var behaviour in active.Where(b => !b.started))
@@ -160,6 +161,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float time, deltaTime;
+        public static int frameCount;
     }
 
     public static class Debug

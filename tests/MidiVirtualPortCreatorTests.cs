@@ -63,7 +63,7 @@ public class MidiVirtualPortCreatorTests
     }
 
     [Fact]
-    public async Task OnlyAnExactSetOfSixIsRebuiltAndTheOldIdsPortsAreRemovedToo()
+    public async Task AnyOfThePortsAreRebuiltAndTheOldIdsPortsAreRemovedToo()
     {
         File.Delete(DriverFile);
         MIDISettings.instance.appId = "com.torvaza.controlRo";
@@ -71,13 +71,8 @@ public class MidiVirtualPortCreatorTests
         MIDISettings.instance.appId = "com.foriero.midiunified";
         await MidiOUTPlugin.OpenVirtualPortAsync("Other");
 
-        // One ControlRoom port, then seven: neither is the set, so six more are made each time.
-        using (Hub.Start())
-            Assert.Equal(8, Ports().Length);
+        // One ControlRoom port is not the set: both old ids' ports go, and one set is made.
         using var scene = Hub.Start();
-        Assert.Equal(14, Ports().Length);
-
-        scene.Do("recreate");
-        Assert.Empty(Ports());
+        Assert.Equal(OwnPorts(), Ports().OrderBy(n => n));
     }
 }

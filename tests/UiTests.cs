@@ -70,12 +70,26 @@ public class UiTests
         Hub.Frames(1);
         Assert.Null(Selected());
 
-        scene.Do("select Field");
-        foreach (var (command, expected) in new[] { ("tab", "RecreateButton"), ("tab", "DebugToggle"), ("tab", "DebugToggle"), ("shift-tab", "RecreateButton"), ("shift-tab", "Field") })
+        // A second field with the same component: one press still moves the focus by one.
+        var second = new GameObject("SecondField");
+        second.SetActive(false);
+        second.AddComponent<InputField>();
+        second.AddComponent<LanleVik.Utilities.ToggleInputPlaceholder>().placeholderText = new GameObject("SecondPlaceholder");
+        second.SetActive(true);
+
+        try
         {
-            scene.Do(command);
-            Hub.Frames(1);
-            Assert.Equal(expected, Selected());
+            scene.Do("select Field");
+            foreach (var (command, expected) in new[] { ("tab", "RecreateButton"), ("tab", "DebugToggle"), ("tab", "DebugToggle"), ("shift-tab", "RecreateButton"), ("shift-tab", "Field") })
+            {
+                scene.Do(command);
+                Hub.Frames(1);
+                Assert.Equal(expected, Selected());
+            }
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(second);
         }
     }
 }
