@@ -289,15 +289,15 @@ public class MidiVirtualPortCreator : MonoBehaviour
         isVirtualPortCreated = false;
         virtualPortCreatedCount = 0;
 
-        // Runs on the thread pool, so Method2 and its continuations may run off Unity's main
-        // thread.
-        Task.Run(() => Method2());
+        // Runs on the thread pool, so OpenAllVirtualPortsAsync and its continuations may run off
+        // Unity's main thread.
+        Task.Run(() => OpenAllVirtualPortsAsync());
     }
     /// <summary>
     /// All opens are started first, then awaited in order, so the ports are created concurrently
     /// but their results are recorded in a fixed order.
     /// </summary>
-    async Task Method2()
+    async Task OpenAllVirtualPortsAsync()
     {
         FiredAsyncTaskIn.Clear();
         FiredAsyncTaskOut.Clear();
