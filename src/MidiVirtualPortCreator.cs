@@ -107,7 +107,7 @@ public class MidiVirtualPortCreator : MonoBehaviour
     public static extern int BMIDI_GetPortCount();
 
     [DllImport("bmidilib2.dll", EntryPoint = "BMIDI_RemovePort")]
-    public static extern RESULT BIMID_RemovePort(string appID, int index);
+    public static extern RESULT BMIDI_RemovePort(string appID, int index);
 
     const string BMIDILIB_FILENAME = "bmidilib2.dll";
 
@@ -191,7 +191,7 @@ public class MidiVirtualPortCreator : MonoBehaviour
         if (CheckIfPortAlreadyExist())
         {
             CloseVirtualPorts();
-            RemoveBIMIDPort();
+            RemoveBMIDIPort();
             StartCoroutine(DelayRecreateVirtualPorts());
         }
         else
@@ -244,23 +244,23 @@ public class MidiVirtualPortCreator : MonoBehaviour
         recreatVirtualPortButton.interactable = false;
         recreatVirtualPortButtonText.text = "Destorying old port...";
         CloseVirtualPorts();
-        RemoveBIMIDPort();
+        RemoveBMIDIPort();
         StartCoroutine(DelayRecreateVirtualPorts());
     }
     /// <summary>
     /// An index of -1 removes every port registered under that app id, including ports left by ids
     /// used previously.
     /// </summary>
-    void RemoveBIMIDPort()
+    void RemoveBMIDIPort()
     {
         //remove all ports by app
-        BIMID_RemovePort(MIDISettings.instance.appId, -1);
+        BMIDI_RemovePort(MIDISettings.instance.appId, -1);
 
         //old app id
-        BIMID_RemovePort("com.torvaza.controlRo", -1);
+        BMIDI_RemovePort("com.torvaza.controlRo", -1);
 
         //old default app id
-        BIMID_RemovePort("com.foriero.midiunified", -1);
+        BMIDI_RemovePort("com.foriero.midiunified", -1);
     }
     /// <summary>
     /// The fixed five-second waits give removal and creation time to settle before creating ports
