@@ -98,15 +98,15 @@ public class MidiVirtualPortCreator : MonoBehaviour
         public int serialNumber;
     }
 
-    [DllImport("bmidilib2.dll", EntryPoint = "BMIDI_GetPortInfo")]
+    [DllImport(BMIDILIB_FILENAME, EntryPoint = "BMIDI_GetPortInfo")]
     static extern RESULT GetPortInfo_Internal(string appID, int index, [In, Out] ref PORT_INFO_INTERNAL info);
 
     #endregion WIN32
 
-    [DllImport("bmidilib2.dll", EntryPoint = "BMIDI_GetPortCount")]
+    [DllImport(BMIDILIB_FILENAME, EntryPoint = "BMIDI_GetPortCount")]
     public static extern int BMIDI_GetPortCount();
 
-    [DllImport("bmidilib2.dll", EntryPoint = "BMIDI_RemovePort")]
+    [DllImport(BMIDILIB_FILENAME, EntryPoint = "BMIDI_RemovePort")]
     public static extern RESULT BMIDI_RemovePort(string appID, int index);
 
     const string BMIDILIB_FILENAME = "bmidilib2.dll";
