@@ -14,7 +14,7 @@ namespace LanleVik.Utilities
 	/// </summary>
 	public class DebugLogger : MonoBehaviour
 	{
-		#region General MembersIndexer
+		#region General Members
 
 		public static DebugLogger Instance;
 
